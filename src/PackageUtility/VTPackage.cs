@@ -244,7 +244,7 @@ namespace Jp.Co.Sony.VersionupTool.PackageUtility
                         zip = decryptor.TransformFinalBlock(cipher, 0, cipher.Length);
                     }
                 }
-                catch (CryptographicException)
+                catch (Exception e) when (e is CryptographicException || e is ArgumentException)
                 {
                     return VTPackageErrorType.DecreptoError;
                 }
