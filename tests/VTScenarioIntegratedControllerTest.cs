@@ -56,8 +56,7 @@ namespace Jp.Co.Sony.VersionupTool.Tests
             waitFor(() => File.Exists("A/REBOOT"));
             Assert.Equal(File.ReadAllBytes(Path.Combine(_package, "FIRM.BIN")), File.ReadAllBytes("A/UPDATE/FIRM.BIN"));
             string version = File.ReadAllText("A/UPDATE/VERSION.TXT").Split(',')[1];
-            Directory.Delete("A", true);
-            Thread.Sleep(1200);
+            unplug();
             VTTestHelper.writeDevice("A", "VT-100", version, "AC");
 
             Assert.Equal(new[] { "VT-100", "1.1" }, waitStep(VTStepProgressType.ExitUpdate, VTGUIMessage.ExitUpdateText).options);
@@ -84,15 +83,13 @@ namespace Jp.Co.Sony.VersionupTool.Tests
             waitStep(VTStepProgressType.USBConnectCheck, VTGUIMessage.NextDeviceText);
             Assert.True(_con.isRestart);
 
-            Directory.Delete("A", true);
-            waitStep(VTStepProgressType.DeviceDriverCheck, VTGUIMessage.DeviceDriverCheckText);
+            unplug();
             VTTestHelper.writeDevice("A", "VT-100", "1.1", "AC");
             waitStep(VTStepProgressType.NonStepUp, VTGUIMessage.UpToDateText);
             _con.onClick(VTStepProgressType.MachineCheck, true);
             waitStep(VTStepProgressType.USBConnectCheck, VTGUIMessage.NextDeviceText);
 
-            Directory.Delete("A", true);
-            waitStep(VTStepProgressType.DeviceDriverCheck, VTGUIMessage.DeviceDriverCheckText);
+            unplug();
             VTTestHelper.writeDevice("A", "VT-100", "1.0", "AC");
             waitStep(VTStepProgressType.MachineCheck, VTGUIMessage.StartUpdateText);
             Directory.Delete("A", true);
@@ -136,6 +133,15 @@ namespace Jp.Co.Sony.VersionupTool.Tests
             waitFor(() => (_message = _con.deQueue) != null);
             Assert.Equal(VTMessageManager.getMessage(message), _message.message);
             _con.messageResult(result);
+        }
+
+        /// <summary>
+        /// デバイスを外し、シナリオのポーリングが気付くまで待つ
+        /// </summary>
+        private static void unplug()
+        {
+            Directory.Delete("A", true);
+            Thread.Sleep(1200);
         }
 
         private static void waitFor(Func<bool> condition)

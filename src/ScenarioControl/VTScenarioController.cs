@@ -117,7 +117,7 @@ namespace Jp.Co.Sony.VersionupTool.ScenarioControl
         /// <summary>
         /// 1台のデバイスを更新する（エラーの時はメッセージを出して戻る）
         /// </summary>
-        /// <param name="isNewPass">前のデバイスの取り外しから待つ時true</param>
+        /// <param name="isNewPass">前のデバイスの取り外しと次のデバイスの接続から待つ時true</param>
         private void updateDevice(bool isNewPass)
         {
             using (VTLogManager.getMethodLogger(_log))
@@ -127,6 +127,7 @@ namespace Jp.Co.Sony.VersionupTool.ScenarioControl
                 {
                     progress(VTStepProgressType.USBConnectCheck, VTStepButtons.Cancel, VTGUIMessage.NextDeviceText, options());
                     waitDevice(0);
+                    waitDevice(1);
                 }
                 progress(VTStepProgressType.DeviceDriverCheck, VTStepButtons.Cancel, VTGUIMessage.DeviceDriverCheckText, options());
                 waitDevice(1);
