@@ -70,7 +70,7 @@ namespace Jp.Co.Sony.VersionupTool.DeviceUtility
         /// </summary>
         public static string targetRoot
         {
-            get { return _targetRoots.Count > 0 ? _targetRoots[0] : null; }
+            get { List<string> roots = _targetRoots; return roots.Count > 0 ? roots[0] : null; }
         }
 
         /// <summary>
