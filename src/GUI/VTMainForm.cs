@@ -421,15 +421,14 @@ namespace Jp.Co.Sony.VersionupTool.GUI {
         /// フォーム作成
         /// </summary>
         public VTMainForm() {
-            using (IDisposable log = VTLogManager.getMethodLogger(_log)) {
+            using (VTLogManager.getMethodLogger(_log)) {
 
                 InitializeComponent();
 
                 // メインフォームのタイトルテキストを設定
                 this.Text = VTMessageManager.getMessage(VTGUIMessage.MainFormTitle);
                 _toolNameLabel.Text = VTMessageManager.getMessage(VTGUIMessage.ApplicationName);
-                Assembly assembly = Assembly.GetExecutingAssembly();
-                Version assemblyVersion = assembly.GetName().Version;
+                Version assemblyVersion = Assembly.GetExecutingAssembly().GetName().Version;
 
                 _appVerionLabel.Text = String.Format("{0} {1}.{2}.{3}.{4:00}",
                     VTMessageManager.getMessage(VTGUIMessage.AppVersionLabel),
@@ -710,7 +709,7 @@ namespace Jp.Co.Sony.VersionupTool.GUI {
                         // With Maximum 0 the division is 0/0 = NaN, which the next check turns
                         // into 0. For example, Value 512 of Maximum 2048 gives 0.25, shown as "
                         // 25.00%" (right-aligned in 6 characters).
-                        double transmissionPercent = (double)_transmissionDataProgressBar.Value / (double)_transmissionDataProgressBar.Maximum; // 分数を求める
+                        double transmissionPercent = (double)_transmissionDataProgressBar.Value / _transmissionDataProgressBar.Maximum; // 分数を求める
                         if (double.IsNaN(transmissionPercent)) {
                             transmissionPercent = 0.0;
                         }
@@ -723,7 +722,7 @@ namespace Jp.Co.Sony.VersionupTool.GUI {
                         _fileCountProgressBar.Maximum = e.maxCount;
                         _fileCountProgressBar.Value = e.nowFileStep;
 
-                        double countPercent = (double)_fileCountProgressBar.Value / (double)_fileCountProgressBar.Maximum; // 分数を求める
+                        double countPercent = (double)_fileCountProgressBar.Value / _fileCountProgressBar.Maximum; // 分数を求める
                         if (double.IsNaN(countPercent)) {
                             countPercent = 0.0;
                         }
@@ -796,8 +795,7 @@ namespace Jp.Co.Sony.VersionupTool.GUI {
                 // under it. The user's choice is returned to the controller.
                 this.Cursor = Cursors.Default;
                 _messageTextBox.Cursor = Cursors.Default;
-                DialogResult _dialog = showMessage(e);
-                _con.messageResult(_dialog);
+                _con.messageResult(showMessage(e));
 
             }
         }
