@@ -244,13 +244,15 @@ namespace Jp.Co.Sony.VersionupTool.GUI {
             this._nextVersionLabel.ForeColor = System.Drawing.SystemColors.WindowText;
             this._nextVersionLabel.Location = new System.Drawing.Point(320, 41);
             this._nextVersionLabel.Name = "_nextVersionLabel";
-            this._nextVersionLabel.Size = new System.Drawing.Size(91, 12); this._nextVersionLabel.TabIndex = 3;
+            this._nextVersionLabel.Size = new System.Drawing.Size(91, 12);
+            this._nextVersionLabel.TabIndex = 3;
             this._nextVersionLabel.Text = "NextVersionTitle";
             // 
             // nextVersionValueLabel
             // 
             this._nextVersionValueLabel.AutoSize = true;
-            this._nextVersionValueLabel.ForeColor = System.Drawing.SystemColors.WindowText; this._nextVersionValueLabel.Location = new System.Drawing.Point(534, 41);
+            this._nextVersionValueLabel.ForeColor = System.Drawing.SystemColors.WindowText;
+            this._nextVersionValueLabel.Location = new System.Drawing.Point(534, 41);
             this._nextVersionValueLabel.Name = "_nextVersionValueLabel";
             this._nextVersionValueLabel.Size = new System.Drawing.Size(50, 12);
             this._nextVersionValueLabel.TabIndex = 6;
@@ -269,7 +271,8 @@ namespace Jp.Co.Sony.VersionupTool.GUI {
             // machineVersionValueLabel
             // 
             this._machineVersionValueLabel.AutoSize = true;
-            this._machineVersionValueLabel.ForeColor = System.Drawing.SystemColors.WindowText; this._machineVersionValueLabel.Location = new System.Drawing.Point(534, 57);
+            this._machineVersionValueLabel.ForeColor = System.Drawing.SystemColors.WindowText;
+            this._machineVersionValueLabel.Location = new System.Drawing.Point(534, 57);
             this._machineVersionValueLabel.Name = "_machineVersionValueLabel";
             this._machineVersionValueLabel.Size = new System.Drawing.Size(51, 12);
             this._machineVersionValueLabel.TabIndex = 7;
@@ -288,7 +291,8 @@ namespace Jp.Co.Sony.VersionupTool.GUI {
             // versionupCountValueLabel
             // 
             this._versionupCountValueLabel.AutoSize = true;
-            this._versionupCountValueLabel.ForeColor = System.Drawing.SystemColors.WindowText; this._versionupCountValueLabel.Location = new System.Drawing.Point(534, 73);
+            this._versionupCountValueLabel.ForeColor = System.Drawing.SystemColors.WindowText;
+            this._versionupCountValueLabel.Location = new System.Drawing.Point(534, 73);
             this._versionupCountValueLabel.Name = "_versionupCountValueLabel";
             this._versionupCountValueLabel.Size = new System.Drawing.Size(58, 12);
             this._versionupCountValueLabel.TabIndex = 8;
@@ -297,7 +301,11 @@ namespace Jp.Co.Sony.VersionupTool.GUI {
             // startTimer
             // 
             this._startTimer.Interval = 1000;
-            this._startTimer.Tick += new System.EventHandler(this.onThreadKick); this._fileRateProgressLabel.Anchor = System.Windows.Forms.AnchorStyles.None;
+            this._startTimer.Tick += new System.EventHandler(this.onThreadKick);
+            // 
+            // fileRateProgressLabel
+            // 
+            this._fileRateProgressLabel.Anchor = System.Windows.Forms.AnchorStyles.None;
             this._fileRateProgressLabel.AutoSize = true;
             this._fileRateProgressLabel.BackColor = System.Drawing.Color.Transparent;
             this._fileRateProgressLabel.Font = new System.Drawing.Font("Lucida Console", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
@@ -346,7 +354,8 @@ namespace Jp.Co.Sony.VersionupTool.GUI {
             // objectEquipmentValueLabel
             // 
             this._objectEquipmentValueLabel.AutoSize = true;
-            this._objectEquipmentValueLabel.ForeColor = System.Drawing.SystemColors.WindowText; this._objectEquipmentValueLabel.Location = new System.Drawing.Point(534, 9);
+            this._objectEquipmentValueLabel.ForeColor = System.Drawing.SystemColors.WindowText;
+            this._objectEquipmentValueLabel.Location = new System.Drawing.Point(534, 9);
             this._objectEquipmentValueLabel.Name = "_objectEquipmentValueLabel";
             this._objectEquipmentValueLabel.Size = new System.Drawing.Size(61, 12);
             this._objectEquipmentValueLabel.TabIndex = 21;
@@ -355,7 +364,8 @@ namespace Jp.Co.Sony.VersionupTool.GUI {
             // connectedEquipmentValueLabel
             // 
             this._connectedEquipmentValueLabel.AutoSize = true;
-            this._connectedEquipmentValueLabel.ForeColor = System.Drawing.SystemColors.WindowText; this._connectedEquipmentValueLabel.Location = new System.Drawing.Point(534, 25);
+            this._connectedEquipmentValueLabel.ForeColor = System.Drawing.SystemColors.WindowText;
+            this._connectedEquipmentValueLabel.Location = new System.Drawing.Point(534, 25);
             this._connectedEquipmentValueLabel.Name = "_connectedEquipmentValueLabel";
             this._connectedEquipmentValueLabel.Size = new System.Drawing.Size(61, 12);
             this._connectedEquipmentValueLabel.TabIndex = 22;
